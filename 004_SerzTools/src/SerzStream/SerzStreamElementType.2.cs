@@ -1,0 +1,39 @@
+namespace SerzTools.SerzStream
+{
+	/// <summary>
+	/// Represents the first element found in a serz element map
+	/// </summary>
+	public enum SerzStreamElementType : byte
+	{
+		/// <summary>
+		/// Element opener ("P")
+		/// </summary>
+		OpenElement = 0x50,
+		
+		/// <summary>
+		/// Element closer ("p")
+		/// </summary>
+		CloseElement = 0x70,
+		
+		/// <summary>
+		/// Element data ("V")
+		/// </summary>
+		DataElement = 0x56,
+
+        /// <summary>
+        /// Data Element: binary data ("B")
+        /// </summary>
+        DBlob = 0x42,
+
+        /// <summary>
+        /// Data Element: Unknown01 ("67")
+        /// </summary>
+        unk43 = 0x43,
+
+        /// <summary>
+        /// Data Element: null element  ("N")
+        /// </summary>
+        DNil = 0x4E
+    }
+
+}
