@@ -26,7 +26,8 @@ namespace SerzTools
             ByteBitmap(byte [] data, int width, int height, PixelFormat pf, bool alpha) 
         {  
 
-            // The array is not copied, so changes to it show up in the Bitmap.
+            // An ARGB array shown with its alpha is not copied, so changes to it show up in the
+            // Bitmap.
             this.data = data;
 
 
@@ -45,6 +46,22 @@ namespace SerzTools
             // overflowing before the compare.
             if ((long)width * bytesPerPixel * height > data.Length)
                 throw new ArgumentException("Image data is smaller than the image dimensions require.", "data");
+
+            // libgdiplus (Mono) draws nothing from a 24-bit bitmap and applies the fourth byte of a
+            // 32-bit RGB one as alpha, so both are copied to opaque 32-bit ARGB pixels first.
+            if (pf == PixelFormat.Format24bppRgb || pf == PixelFormat.Format32bppRgb)
+            {
+                this.data = new byte[width * height * 4];
+                for (int p = 0; p < width * height; p++)
+                {
+                    this.data[p * 4] = data[p * bytesPerPixel];
+                    this.data[p * 4 + 1] = data[p * bytesPerPixel + 1];
+                    this.data[p * 4 + 2] = data[p * bytesPerPixel + 2];
+                    this.data[p * 4 + 3] = 255;
+                }
+                data = this.data;
+                pf = PixelFormat.Format32bppArgb;
+            }
 
             // Pinning must happen before taking the address, or the collector could move the array
             // under the Bitmap.

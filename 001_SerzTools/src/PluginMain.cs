@@ -9,7 +9,6 @@ namespace SerzTools
 	{
 		private static IPluginHost globalHost;
 		private RSBinToolControl[] controls;
-		private static Dictionary<int, string> languageStrings;
 				
 		public static IPluginHost GlobalHost
 		{
@@ -18,16 +17,16 @@ namespace SerzTools
 		
 		public static Dictionary<int,string> LanguageStrings
 		{
-			get { return languageStrings; }
+			get { return globalHost.LanguageStrings; }
 		}
 
 		public static string RetreiveLangageItem(int key, string defaultStr)
 		{
 			string str = "";
 
-			// This depends on Load having set languageStrings. A missing key falls back to the
-			// English default.
-			if(!languageStrings.TryGetValue(key, out str))
+			// This depends on Load having set the host, whose current table is read each time. A
+			// missing key falls back to the English default.
+			if(!LanguageStrings.TryGetValue(key, out str))
 				str = defaultStr;
 
 			return str;
@@ -122,7 +121,6 @@ namespace SerzTools
 		{
 			// The static copy lets other classes reach the host without a plugin instance.
 			globalHost = this.host = host;
-			languageStrings = globalHost.LanguageStrings;
 
 			// Other methods identify controls by these array positions, so reordering them changes
 			// which command or label each entry gets.
@@ -168,15 +166,15 @@ namespace SerzTools
 			// control, even before the command is checked.
 			DDSToolControl c = (DDSToolControl)host.ActivePluginControl;
 			
-			if (control == controls[0] && command == CommandType.CLICK)
+			if (control == controls[0] && command == CommandType.Pressed)
 			{
 				c.CommandExport();
 			}
-			else if (control == controls[1] && command == CommandType.CLICK)
+			else if (control == controls[1] && command == CommandType.Pressed)
 			{
 				c.CommandImport();
 			}
-			else if (control == controls[4] && command == CommandType.SELECTED_IDX_CHANGED)
+			else if (control == controls[4] && command == CommandType.SelectedIndexChanged)
 			{
 				ToolStripComboBox cb = (ToolStripComboBox)control.ToolStripItem;
 				// The selected entry must be a number with a percent sign, so "150%" becomes 150

@@ -6,6 +6,6 @@ namespace PluginInterface
     /// </summary>
     public enum StandardMessage : byte
     {
-        Cut = 1, Copy = 2, Paste = 4, Undo = 8, Redo = 16, SelectAll = 32
+        None = 0, Cut = 1, Copy = 2, Paste = 4, Undo = 8, Redo = 16, SelectAll = 32
     }
 }

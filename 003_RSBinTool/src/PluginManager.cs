@@ -40,8 +40,19 @@ namespace RSBinTool
             if (RefreshControls != null)
                 RefreshControls(this, new EventArgs());
         }
+        /// <summary>
+        /// Keeps the file names of the plugins that are not loaded for loadPlugin at the next start.
+        /// </summary>
         public void SaveSettings()
         {
+            List<string> doNotLoadPlugins = new List<string>();
+            foreach (AvailablePlugin p in plugins)
+            {
+                if (!p.IsLoaded)
+                    doNotLoadPlugins.Add(Path.GetFileName(p.Path));
+            }
+            Properties.Settings.Default.DoNotLoadPlugins = String.Join("|", doNotLoadPlugins.ToArray());
+            Properties.Settings.Default.Save();
         }
         #endregion
 

@@ -152,8 +152,9 @@ namespace SerzTools.SerzStream
         }
 
         /// <summary>
-        /// Does not change the value directly. It only marks the element when the type name or the
-        /// text is missing from the table. Text already in the table is not written into Data.
+        /// Does not change the value directly. It marks the new text on the element, and the type
+        /// name when it is missing from the table; both are written, and added to the table if
+        /// needed, when the file is saved.
         /// </summary>
         public void SetDataElement(string p, string newString)
         {
@@ -170,12 +171,8 @@ namespace SerzTools.SerzStream
                         e.UseNewDataType = true;
                         e.NewDataType = "cDeltaString";
                     }
-                    int newStringIndex = e.ParentStream.cDeltaStrings.IndexOf(newString);
-                    if (newStringIndex == -1)
-                    {
-                        e.UseNewData = true;
-                        e.NewData = newString;
-                    }
+                    e.UseNewData = true;
+                    e.NewData = newString;
                 }
             }
         }

@@ -53,8 +53,8 @@ namespace SerzTools.SerzStream
         }
 
         /// <summary>
-        /// Pending edits set by SetDataElement: text or a type name not yet in the table, added to
-        /// the table when the element is saved.
+        /// Pending edits set by SetDataElement: the new text, and a type name not yet in the table,
+        /// added to the table when the element is saved.
         /// </summary>
         private bool useNewData;
         private string newData;

@@ -1,0 +1,34 @@
+using System.Configuration;
+
+namespace RSBinTool.Properties
+{
+    /// <summary>
+    /// The user's settings, kept between runs: the display language and the plugin files not to
+    /// load, joined with '|'.
+    /// </summary>
+    internal sealed class Settings : ApplicationSettingsBase
+    {
+        private static Settings defaultInstance = (Settings)Synchronized(new Settings());
+
+        public static Settings Default
+        {
+            get { return defaultInstance; }
+        }
+
+        [UserScopedSetting]
+        [DefaultSettingValue("English")]
+        public string Language
+        {
+            get { return (string)this["Language"]; }
+            set { this["Language"] = value; }
+        }
+
+        [UserScopedSetting]
+        [DefaultSettingValue("")]
+        public string DoNotLoadPlugins
+        {
+            get { return (string)this["DoNotLoadPlugins"]; }
+            set { this["DoNotLoadPlugins"] = value; }
+        }
+    }
+}
