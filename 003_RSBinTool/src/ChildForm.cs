@@ -31,7 +31,13 @@ namespace RSBinTool
             control.Dock = DockStyle.Fill;
             Controls.Add(control);
             Text = control.Text;
-            control.TextChanged += delegate { Text = control.Text; };
+            control.TextChanged += delegate
+            {
+                Text = control.Text;
+                // Mono draws an MDI child's caption again only when the child's size changes.
+                Width++;
+                Width--;
+            };
             Size = new System.Drawing.Size(760, 560);
 
             owner = Global.PluginManager.GetOwnerAvailablePlugin(this);

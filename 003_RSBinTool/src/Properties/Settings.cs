@@ -15,6 +15,17 @@ namespace RSBinTool.Properties
             get { return defaultInstance; }
         }
 
+        /// <summary>
+        /// Mono writes a setting that still holds its default value as an empty one, so each is
+        /// assigned before the save.
+        /// </summary>
+        public override void Save()
+        {
+            Language = Language;
+            DoNotLoadPlugins = DoNotLoadPlugins;
+            base.Save();
+        }
+
         [UserScopedSetting]
         [DefaultSettingValue("English")]
         public string Language
