@@ -11,11 +11,27 @@ namespace Tests
     [Collection("Host")]
     public class DDSLoaderTests
     {
-        private static SerzData Read(string path)
+        /// <summary> A pixel of the image as the viewer draws it, over magenta. </summary>
+        private static Color Drawn(ByteBitmap image, int x, int y)
         {
-            SerzData sd = new SerzData();
-            sd.OpenFile(path);
-            return sd;
+            Bitmap canvas = new Bitmap(image.Bitmap.Width, image.Bitmap.Height);
+            using (Graphics g = Graphics.FromImage(canvas))
+            {
+                g.Clear(Color.Magenta);
+                g.DrawImage(image.Bitmap, new Rectangle(0, 0, canvas.Width, canvas.Height));
+            }
+            return canvas.GetPixel(x, y);
+        }
+
+        /// <summary> Exports a texture to a .dds file and changes its bytes there. </summary>
+        private static string Exported(DDSLoader ddsl, int index, Action<byte[]> change)
+        {
+            string dds = TestFiles.Temp(".dds");
+            ddsl.ExportImage(dds, index);
+            byte[] file = File.ReadAllBytes(dds);
+            change(file);
+            File.WriteAllBytes(dds, file);
+            return dds;
         }
 
         /// <summary> DXT3: an alpha block of 0x8 in every pixel, then a pure blue colour block. </summary>
@@ -36,18 +52,18 @@ namespace Tests
         [Fact]
         public void TexturesShowTheirImagesAndAlpha()
         {
-            DDSLoader ddsl = new DDSLoader(Read(FourFormats()));
+            DDSLoader ddsl = new DDSLoader(TestFiles.Read(FourFormats()));
 
             Assert.Equal(new[] { "red", "blue", "green", "clear" }, Array.ConvertAll(ddsl.Textures, t => t.Name));
             Assert.Equal(2, ddsl.Textures[0].DDSMipMaps.Length);
-            Assert.Equal(Color.FromArgb(255, 255, 0, 0), ddsl.GetImage(0, 1, false).Bitmap.GetPixel(3, 3));
-            Assert.Equal(Color.FromArgb(255, 0, 0, 255), ddsl.GetImage(1, 0, false).Bitmap.GetPixel(1, 2));
-            Assert.Equal(Color.FromArgb(255, 0, 200, 0), ddsl.GetImage(2, 0, false).Bitmap.GetPixel(1, 1));
-            Assert.Equal(Color.FromArgb(255, 30, 20, 10), ddsl.GetImage(3, 0, false).Bitmap.GetPixel(0, 3));
+            Assert.Equal(Color.FromArgb(255, 255, 0, 0), Drawn(ddsl.GetImage(0, 1, false), 3, 3));
+            Assert.Equal(Color.FromArgb(255, 0, 0, 255), Drawn(ddsl.GetImage(1, 0, false), 1, 2));
+            Assert.Equal(Color.FromArgb(255, 0, 200, 0), Drawn(ddsl.GetImage(2, 0, false), 1, 1));
+            Assert.Equal(Color.FromArgb(255, 30, 20, 10), Drawn(ddsl.GetImage(3, 0, false), 0, 3));
             Assert.Equal(Color.FromArgb(40, 30, 20, 10), ddsl.GetImage(3, 0, true).Bitmap.GetPixel(0, 3));
 
-            Assert.Equal(Color.FromArgb(255, 0x88, 0x88, 0x88), ddsl.GetImageAlpha(ddsl.Textures[1].DDSMipMaps[0]).Bitmap.GetPixel(2, 2));
-            Assert.Equal(Color.FromArgb(255, 40, 40, 40), ddsl.GetImageAlpha(ddsl.Textures[3].DDSMipMaps[1]).Bitmap.GetPixel(1, 0));
+            Assert.Equal(Color.FromArgb(255, 0x88, 0x88, 0x88), Drawn(ddsl.GetImageAlpha(ddsl.Textures[1].DDSMipMaps[0]), 2, 2));
+            Assert.Equal(Color.FromArgb(255, 40, 40, 40), Drawn(ddsl.GetImageAlpha(ddsl.Textures[3].DDSMipMaps[1]), 1, 0));
             Assert.False(ddsl.Textures[0].DDSMipMaps[0].HasAlpha);
         }
 
@@ -55,14 +71,14 @@ namespace Tests
         public void AnUnknownFormatIsRefused()
         {
             string path = TestFiles.TextureFile(TestFiles.Tex("odd", "HC_IMAGE_FORMAT_P8", new[] { 4 }, s => new byte[16]));
-            FormatException e = Assert.Throws<FormatException>(() => new DDSLoader(Read(path)));
+            FormatException e = Assert.Throws<FormatException>(() => new DDSLoader(TestFiles.Read(path)));
             Assert.Equal("Image format not recognised.", e.Message);
         }
 
         [Fact]
         public void ExportWritesTheDdsHeaderAndEveryLevel()
         {
-            DDSLoader ddsl = new DDSLoader(Read(FourFormats()));
+            DDSLoader ddsl = new DDSLoader(TestFiles.Read(FourFormats()));
             string dxt1 = TestFiles.Temp(".dds"), argb = TestFiles.Temp(".dds");
             ddsl.ExportImage(dxt1, 0);
             ddsl.ExportImage(argb, 3);
@@ -95,14 +111,10 @@ namespace Tests
         [Fact]
         public void ImportReplacesTheLevelsInTheData()
         {
-            SerzData sd = Read(FourFormats());
+            SerzData sd = TestFiles.Read(FourFormats());
             DDSLoader ddsl = new DDSLoader(sd);
-            string dds = TestFiles.Temp(".dds");
-            ddsl.ExportImage(dds, 3);
-            byte[] file = File.ReadAllBytes(dds);
-            for (int i = 128; i < file.Length; i++)
-                file[i] = (byte)i;
-            File.WriteAllBytes(dds, file);
+            byte[] file = null;
+            string dds = Exported(ddsl, 3, f => { for (int i = 128; i < f.Length; i++) f[i] = (byte)i; file = f; });
 
             ddsl.ImportImage(dds, 3);
 
@@ -124,12 +136,8 @@ namespace Tests
         [InlineData(84, 0x33545844, "This file does not appear to be the correct format. File must be saved with DXT1 compression")]
         public void ImportRefusesAFileThatDoesNotMatch(int offset, int value, string message)
         {
-            DDSLoader ddsl = new DDSLoader(Read(FourFormats()));
-            string dds = TestFiles.Temp(".dds");
-            ddsl.ExportImage(dds, 0);
-            byte[] file = File.ReadAllBytes(dds);
-            BitConverter.GetBytes(value).CopyTo(file, offset);
-            File.WriteAllBytes(dds, file);
+            DDSLoader ddsl = new DDSLoader(TestFiles.Read(FourFormats()));
+            string dds = Exported(ddsl, 0, f => BitConverter.GetBytes(value).CopyTo(f, offset));
 
             Exception e = Assert.ThrowsAny<Exception>(() => ddsl.ImportImage(dds, 0));
             Assert.Equal(message, e.Message);
@@ -139,14 +147,9 @@ namespace Tests
         [Fact]
         public void RenameAndImportSurviveSaveAndReopen()
         {
-            SerzData sd = Read(FourFormats());
+            SerzData sd = TestFiles.Read(FourFormats());
             DDSLoader ddsl = new DDSLoader(sd);
-            string dds = TestFiles.Temp(".dds");
-            ddsl.ExportImage(dds, 0);
-            byte[] file = File.ReadAllBytes(dds);
-            file[128] = 0x1F;
-            file[129] = 0;
-            File.WriteAllBytes(dds, file);
+            string dds = Exported(ddsl, 0, f => { f[128] = 0x1F; f[129] = 0; });
             ddsl.ImportImage(dds, 0);
             // as DDSToolControl renames: the second texture takes the first one's name
             sd.GetContainer("cHcTextureGroup\\Texture").GetChildContainers("cHcTexture")[1].SetDataElement("Name", "red");
@@ -154,7 +157,7 @@ namespace Tests
             string saved = TestFiles.Temp(".TgPcDx");
             sd.SaveFile(saved);
 
-            DDSLoader again = new DDSLoader(Read(saved));
+            DDSLoader again = new DDSLoader(TestFiles.Read(saved));
             Assert.Equal(new[] { "red", "red", "lime", "clear" }, Array.ConvertAll(again.Textures, t => t.Name));
             Assert.Equal(0x1F, again.Textures[0].DDSMipMaps[0].DDSData[0]);
             Assert.Equal(Color.FromArgb(255, 0, 0, 255), again.GetImage(0, 0, false).Bitmap.GetPixel(0, 0));

@@ -10,13 +10,6 @@ namespace Tests
     [Collection("Host")]
     public class SerzDataTests
     {
-        private static SerzData Read(string path)
-        {
-            SerzData sd = new SerzData();
-            sd.OpenFile(path);
-            return sd;
-        }
-
         /// <summary>
         /// A document with two records; the second record, its values and its close marker are
         /// written in the short form that replays the signatures of the first.
@@ -37,7 +30,7 @@ namespace Tests
         [Fact]
         public void ReadBuildsTheTreeAndRendersItAsXml()
         {
-            SerzData sd = Read(Document());
+            SerzData sd = TestFiles.Read(Document());
 
             SerzStreamContainerElement[] recs = sd.GetContainer("Doc").GetChildContainers("Rec");
             Assert.Equal(2, recs.Length);
@@ -63,7 +56,7 @@ namespace Tests
         [Fact]
         public void PathsFindContainersAndMissingOnesGiveNull()
         {
-            SerzData sd = Read(Document());
+            SerzData sd = TestFiles.Read(Document());
 
             Assert.Equal(2, sd.GetContainer("Doc").GetChildContainers("Rec").Length);
             Assert.Same(sd.GetContainer("Doc\\Rec"), sd.GetContainer("Doc").GetChildContainer("Rec"));
@@ -78,7 +71,7 @@ namespace Tests
         [Fact]
         public void EditsSurviveSaveAndAFreshRead()
         {
-            SerzData sd = Read(Document());
+            SerzData sd = TestFiles.Read(Document());
             SerzStreamContainerElement[] recs = sd.GetContainer("Doc").GetChildContainers("Rec");
             // a new text, and a text the table already holds (the other record's name)
             recs[0].SetDataElement("Name", "renamed");
@@ -88,7 +81,7 @@ namespace Tests
             string saved = TestFiles.Temp(".bin");
             sd.SaveFile(saved);
 
-            SerzData again = Read(saved);
+            SerzData again = TestFiles.Read(saved);
             SerzStreamContainerElement[] recs2 = again.GetContainer("Doc").GetChildContainers("Rec");
             Assert.Equal("renamed", recs2[0].GetDataElement("Name"));
             Assert.Equal("first", recs2[1].GetDataElement("Name"));
@@ -101,16 +94,16 @@ namespace Tests
             Assert.Equal(sd.ToString(), again.ToString());
             recs2[0].SetDataElement("Name", "first");
             again.SaveFile(saved);
-            Assert.Equal("first", Read(saved).GetContainer("Doc\\Rec").GetDataElement("Name"));
+            Assert.Equal("first", TestFiles.Read(saved).GetContainer("Doc\\Rec").GetDataElement("Name"));
         }
 
         [Fact]
         public void WrongMagicAndUnknownElementsAreRefused()
         {
-            Exception magic = Assert.ThrowsAny<Exception>(() => Read(new SerzWriter(0x12345678).Open("Doc").Close("Doc").Save()));
+            Exception magic = Assert.ThrowsAny<Exception>(() => TestFiles.Read(new SerzWriter(0x12345678).Open("Doc").Close("Doc").Save()));
             Assert.Equal("File format appears to be incorrect", magic.Message);
 
-            UnknownElementException unknown = Assert.Throws<UnknownElementException>(() => Read(new SerzWriter().Open("Doc").Raw(0xFF, 0x99).Save()));
+            UnknownElementException unknown = Assert.Throws<UnknownElementException>(() => TestFiles.Read(new SerzWriter().Open("Doc").Raw(0xFF, 0x99).Save()));
             Assert.Equal("Unknown element of type 153 found. BinaryReader position: 29", unknown.Message);
         }
     }

@@ -73,6 +73,13 @@ namespace Tests
             return Path.Combine(Path.GetTempPath(), "rsbt_" + Guid.NewGuid().ToString("N") + ext);
         }
 
+        public static SerzTools.SerzStream.SerzData Read(string path)
+        {
+            SerzTools.SerzStream.SerzData sd = new SerzTools.SerzStream.SerzData();
+            sd.OpenFile(path);
+            return sd;
+        }
+
         /// <summary>
         /// A texture group file; each texture is (name, format, level sizes, bytes of a level).
         /// </summary>

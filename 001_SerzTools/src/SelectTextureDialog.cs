@@ -10,10 +10,7 @@ namespace SerzTools
     /// </summary>
     public class SelectTextureDialog : Form
     {
-        private Label label1;
         private ComboBox comboBox1;
-        private Button btnOK;
-        private Button btnCancel;
 
         public string[] ComboBoxItems
         {
@@ -33,36 +30,45 @@ namespace SerzTools
 
         public SelectTextureDialog(string action)
         {
-            label1 = new Label();
-            label1.AutoSize = true;
-            label1.Location = new Point(12, 12);
-            label1.Text = String.Format(PluginMain.RetreiveLangageItem(104, "Select the texture to {0}:"), action);
-
             comboBox1 = new ComboBox();
             comboBox1.DropDownStyle = ComboBoxStyle.DropDownList;
-            comboBox1.Location = new Point(12, 34);
-            comboBox1.Size = new Size(290, 21);
+            LayOut(this, PluginMain.RetreiveLangageItem(103, "Select Texture"),
+                String.Format(PluginMain.RetreiveLangageItem(104, "Select the texture to {0}:"), action), comboBox1);
+        }
 
-            btnOK = new Button();
+        /// <summary>
+        /// Lays out a texture dialog: a prompt and its input above the OK and Cancel buttons.
+        /// </summary>
+        internal static void LayOut(Form dialog, string title, string prompt, Control input)
+        {
+            Label label1 = new Label();
+            label1.AutoSize = true;
+            label1.Location = new Point(12, 12);
+            label1.Text = prompt;
+
+            input.Location = new Point(12, 34);
+            input.Size = new Size(290, 21);
+
+            Button btnOK = new Button();
             btnOK.Location = new Point(146, 68);
             btnOK.Text = PluginMain.RetreiveLangageItem(105, "OK");
             btnOK.DialogResult = DialogResult.OK;
 
-            btnCancel = new Button();
+            Button btnCancel = new Button();
             btnCancel.Location = new Point(227, 68);
             btnCancel.Text = PluginMain.RetreiveLangageItem(106, "Cancel");
             btnCancel.DialogResult = DialogResult.Cancel;
 
-            this.Text = PluginMain.RetreiveLangageItem(103, "Select Texture");
-            this.ClientSize = new Size(314, 103);
-            this.FormBorderStyle = FormBorderStyle.FixedDialog;
-            this.MaximizeBox = false;
-            this.MinimizeBox = false;
-            this.ShowInTaskbar = false;
-            this.StartPosition = FormStartPosition.CenterParent;
-            this.AcceptButton = btnOK;
-            this.CancelButton = btnCancel;
-            this.Controls.AddRange(new Control[] { label1, comboBox1, btnOK, btnCancel });
+            dialog.Text = title;
+            dialog.ClientSize = new Size(314, 103);
+            dialog.FormBorderStyle = FormBorderStyle.FixedDialog;
+            dialog.MaximizeBox = false;
+            dialog.MinimizeBox = false;
+            dialog.ShowInTaskbar = false;
+            dialog.StartPosition = FormStartPosition.CenterParent;
+            dialog.AcceptButton = btnOK;
+            dialog.CancelButton = btnCancel;
+            dialog.Controls.AddRange(new Control[] { label1, input, btnOK, btnCancel });
         }
     }
 }
