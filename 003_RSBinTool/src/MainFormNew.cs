@@ -283,7 +283,7 @@ namespace RSBinTool
                 item.Enabled = child != null && child.Plugin != null && item.Tag == child.Plugin;
         }
 
-        private ChildForm showChild(FileType ft)
+        internal ChildForm NewFile(FileType ft)
         {
             Control control = ft.Plugin == null ? new XmlEditorControl() : ft.Plugin.GetControlForFileType(ft);
             ChildForm cf = new ChildForm(ft, control);
@@ -294,14 +294,9 @@ namespace RSBinTool
             return cf;
         }
 
-        internal ChildForm NewFile(FileType ft)
-        {
-            return showChild(ft);
-        }
-
         internal ChildForm OpenFile(FileType ft, string fileName)
         {
-            ChildForm cf = showChild(ft);
+            ChildForm cf = NewFile(ft);
             cf.CommonControl.CommandOpen(fileName);
             cf.CommonControl.UpdateLanguageStrings();
             return cf;
