@@ -58,7 +58,6 @@ namespace RSBinTool
             editToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { undoToolStripMenuItem, redoToolStripMenuItem,
                 new ToolStripSeparator(), cutToolStripMenuItem, copyToolStripMenuItem, pasteToolStripMenuItem,
                 new ToolStripSeparator(), selectAllToolStripMenuItem });
-            editToolStripMenuItem.DropDownOpening += delegate { updateActiveCommands(); };
 
             toolsToolStripMenuItem = new ToolStripMenuItem();
             pluginManagerToolStripMenuItem = new ToolStripMenuItem(null, null, delegate { Global.PluginManager.Show(this); });
@@ -288,9 +287,10 @@ namespace RSBinTool
             Control control = ft.Plugin == null ? new XmlEditorControl() : ft.Plugin.GetControlForFileType(ft);
             ChildForm cf = new ChildForm(ft, control);
             cf.MdiParent = this;
+            // Mono activates the next child before the closed one leaves, so the commands are
+            // brought up to date once the close is over.
             cf.FormClosed += delegate { BeginInvoke(new MethodInvoker(updateActiveCommands)); };
             cf.Show();
-            updateActiveCommands();
             return cf;
         }
 
