@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using SerzTools;
 using SerzTools.SerzStream;
 using Xunit;
@@ -106,6 +107,25 @@ namespace Tests
             Assert.Equal(32, BitConverter.ToInt32(a, 88));
             Assert.Equal(unchecked((int)0xFF000000), BitConverter.ToInt32(a, 104));
             Assert.Equal(128 + 64 + 16, a.Length);
+        }
+
+        [Fact]
+        public void ExportWritesATgaOfTheTopLevel()
+        {
+            DDSLoader ddsl = new DDSLoader(TestFiles.Read(FourFormats()));
+            string dxt1 = TestFiles.Temp(".tga"), dxt3 = TestFiles.Temp(".tga");
+            ddsl.ExportImage(dxt1, 0);
+            ddsl.ExportImage(dxt3, 1);
+
+            byte[] t = File.ReadAllBytes(dxt1);
+            Assert.Equal(new byte[] { 0, 0, 2, 0, 0, 0, 0, 0, 0, 0, 0, 0, 8, 0, 8, 0, 32, 0x20 }, t.Take(18).ToArray());
+            Assert.Equal(18 + 8 * 8 * 4, t.Length);
+            Assert.Equal(new byte[] { 0, 0, 255, 255 }, t.Skip(18 + 63 * 4).ToArray()); // last pixel, red
+
+            byte[] a = File.ReadAllBytes(dxt3);
+            Assert.Equal(new byte[] { 4, 0, 4, 0, 32, 0x28 }, a.Skip(12).Take(6).ToArray());
+            Assert.Equal(new byte[] { 255, 0, 0, 0x88 }, a.Skip(18 + 5 * 4).Take(4).ToArray()); // blue, alpha kept
+            Assert.Equal(18 + 4 * 4 * 4, a.Length);
         }
 
         [Fact]

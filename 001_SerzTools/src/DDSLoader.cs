@@ -214,9 +214,27 @@ namespace SerzTools
             return newddsData;
         }
 
+        /// <summary>
+        /// Writes the top level as an uncompressed 32-bit true-colour TGA of the bytes the viewer draws.
+        /// </summary>
         private void WriteTGA(BinaryWriter bw, int imageIndex)
         {
-            
+            DDSMipMap mipMap = textures[imageIndex].DDSMipMaps[0];
+
+            bw.Write((byte)0);  // ID length
+            bw.Write((byte)0);  // Colour map type
+            bw.Write((byte)2);  // Uncompressed true-colour
+            bw.Write(new byte[5]);  // Colour map spec
+            bw.Write((ushort)0);    // X origin
+            bw.Write((ushort)0);    // Y origin
+            bw.Write(mipMap.Width);
+            bw.Write(mipMap.Height);
+            bw.Write((byte)32); // Bits per pixel
+            // Top-left origin, with 8 alpha bits only where the format has alpha.
+            bw.Write((byte)(mipMap.HasAlpha ? 0x28 : 0x20));
+
+            // The stream is already B, G, R, A for each pixel.
+            bw.Write(CreateBitmapStream(mipMap));
         }
 
         /// <summary>
