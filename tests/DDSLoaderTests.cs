@@ -101,7 +101,7 @@ namespace Tests
             Assert.Equal(TestFiles.Dxt1(4, 0xF800), br.ReadBytes(100));
 
             byte[] a = File.ReadAllBytes(argb);
-            Assert.Equal(0x81009 | 0x20000, BitConverter.ToInt32(a, 8));
+            Assert.Equal(0x8100F | 0x20000, BitConverter.ToInt32(a, 8));
             Assert.Equal(16, BitConverter.ToInt32(a, 20));   // pitch of 4 pixels
             Assert.Equal(0x41, BitConverter.ToInt32(a, 80));
             Assert.Equal(32, BitConverter.ToInt32(a, 88));

@@ -396,7 +396,7 @@ namespace SerzTools
 
             // write flags
             bw.Write(mipMaps[0].Compression == SquishNET.DDSCompressFormat.RGBA8 
-                ? 528393 | MPT : 528391 | MPT);
+                ? 528399 | MPT : 528391 | MPT);
 
             bw.Write((uint)mipMaps[0].Height);
             bw.Write((uint)mipMaps[0].Width);
