@@ -92,7 +92,7 @@ namespace Tests
             Assert.Equal(8u, br.ReadUInt32());
             Assert.Equal(32u, br.ReadUInt32());             // linear size of the top level
             br.ReadUInt32();
-            Assert.Equal(1u, br.ReadUInt32());              // levels after the first
+            Assert.Equal(2u, br.ReadUInt32());              // levels, the first included
             br.BaseStream.Position = 80;
             Assert.Equal(4u, br.ReadUInt32());
             Assert.Equal(0x31545844u, br.ReadUInt32());     // "DXT1"
@@ -101,7 +101,7 @@ namespace Tests
             Assert.Equal(TestFiles.Dxt1(4, 0xF800), br.ReadBytes(100));
 
             byte[] a = File.ReadAllBytes(argb);
-            Assert.Equal(0x8100F | 0x20000, BitConverter.ToInt32(a, 8));
+            Assert.Equal(0x100F | 0x20000, BitConverter.ToInt32(a, 8)); // a pitch, not a linear size
             Assert.Equal(16, BitConverter.ToInt32(a, 20));   // pitch of 4 pixels
             Assert.Equal(0x41, BitConverter.ToInt32(a, 80));
             Assert.Equal(32, BitConverter.ToInt32(a, 88));
@@ -151,7 +151,7 @@ namespace Tests
         [InlineData(8, 0x81007, "You must import a DDS with MipMaps to replace data")]
         [InlineData(12, 16, "This file does not appear to be the right height")]
         [InlineData(16, 16, "This file does not appear to be the right width")]
-        [InlineData(28, 0, "This file does not appear to have enough MipMaps to replace the data")]
+        [InlineData(28, 1, "This file does not appear to have enough MipMaps to replace the data")]
         [InlineData(76, 31, "Error reading header at offset: 80")]
         [InlineData(84, 0x33545844, "This file does not appear to be the correct format. File must be saved with DXT1 compression")]
         public void ImportRefusesAFileThatDoesNotMatch(int offset, int value, string message)

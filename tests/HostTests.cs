@@ -156,6 +156,52 @@ namespace Tests
         }
 
         [Fact]
+        public void AFileThatFailsToOpenIsLetGoAndHasNothingToSave()
+        {
+            MainFormNew main = TestFiles.StartHost();
+            try
+            {
+                string bad = new SerzWriter(0x12345678).Open("Doc").Close("Doc").Save(".TgPcDx");
+                TestFiles.Answer(f => DialogResult.Cancel);
+                ChildForm tex = main.OpenFile(Type("TgPcDx"), bad);
+
+                new FileStream(bad, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+                Assert.False(tex.CommonControl.CommandSave());
+            }
+            finally { main.Close(); }
+        }
+
+        [Fact]
+        public void ARenameAsksToBeSavedAndAFailedSaveKeepsTheTextureOpen()
+        {
+            MainFormNew main = TestFiles.StartHost();
+            try
+            {
+                string path = Texture();
+                ChildForm tex = main.OpenFile(Type("TgPcDx"), path);
+                TestFiles.Answer(f => { ((InputNameDialog)f).InputName = "blue"; return DialogResult.OK; });
+                Find<Button>(tex).PerformClick();
+                Assert.EndsWith("*", tex.Text);
+
+                // a folder where the file was: Yes to saving, then Cancel to the failed save
+                File.Delete(path);
+                Directory.CreateDirectory(path);
+                TestFiles.Answer(f => DialogResult.Yes, f => DialogResult.Cancel);
+                tex.Close();
+                Assert.False(tex.IsDisposed);
+                Assert.EndsWith("*", tex.Text);
+
+                // the host closes the file, as Exit does with the other children still to ask
+                Directory.Delete(path);
+                TestFiles.Answer(f => DialogResult.Yes);
+                tex.CommonControl.CommandClose(new CancelEventArgs());
+                Assert.Equal("blue", new DDSLoader(TestFiles.Read(path)).Textures[0].Name);
+                Assert.False(Find<Button>(tex).Enabled);
+            }
+            finally { main.Close(); }
+        }
+
+        [Fact]
         public void EditCommandsFollowTheActiveControl()
         {
             MainFormNew main = TestFiles.StartHost();

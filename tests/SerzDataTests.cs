@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using SerzTools;
 using SerzTools.SerzStream;
 using Xunit;
@@ -51,6 +52,23 @@ namespace Tests
             Assert.Contains("<d:blob d:size=\"3\">0102AB</d:blob>", xml);
             Assert.Contains("<d:nil/>", xml);
             Assert.EndsWith("</Doc>" + Environment.NewLine, xml);
+
+            string marked = TestFiles.Read(new SerzWriter().Open("Doc").Value("Name", "cDeltaString", "a<b & c").Close("Doc").Save()).ToString();
+            Assert.Contains("<Name d:Type=\"cDeltaString\">a&lt;b &amp; c</Name>", marked);
+        }
+
+        [Fact]
+        public void OtherNumberTypesKeepTheReaderInStepAndAreSavedBack()
+        {
+            string path = new SerzWriter().Open("Doc").Value("Speed", "sFloat32", BitConverter.GetBytes(1.5f))
+                .Value("Offset", "sInt64", BitConverter.GetBytes(-2L)).Value("Name", "cDeltaString", "after").Close("Doc").Save();
+            SerzData sd = TestFiles.Read(path);
+            Assert.Equal("after", sd.GetContainer("Doc").GetDataElement("Name"));
+
+            string saved = TestFiles.Temp(".bin");
+            sd.SaveFile(saved);
+            // the same bytes after Doc's child count, which the save fills in
+            Assert.Equal(File.ReadAllBytes(path).Skip(24), File.ReadAllBytes(saved).Skip(24));
         }
 
         [Fact]
@@ -95,6 +113,22 @@ namespace Tests
             recs2[0].SetDataElement("Name", "first");
             again.SaveFile(saved);
             Assert.Equal("first", TestFiles.Read(saved).GetContainer("Doc\\Rec").GetDataElement("Name"));
+        }
+
+        [Fact]
+        public void ANumberValueSetToTextIsSavedAsText()
+        {
+            SerzData sd = TestFiles.Read(new SerzWriter().Open("Doc").Open("A").Value("Name", "sUInt32", 7u).Close("A")
+                .Open("B").Value("Name", "sUInt32", 9u).Close("B").Close("Doc").Save());
+            sd.GetContainer("Doc\\A").SetDataElement("Name", "abc");
+            string saved = TestFiles.Temp(".bin");
+            sd.SaveFile(saved);
+            Assert.Equal("abc", sd.GetContainer("Doc\\A").GetDataElement("Name"));
+
+            // the other record keeps its number under the same name
+            SerzData again = TestFiles.Read(saved);
+            Assert.Equal("abc", again.GetContainer("Doc\\A").GetDataElement("Name"));
+            Assert.Equal(9u, again.GetContainer("Doc\\B").GetDataElement("Name"));
         }
 
         [Fact]

@@ -54,7 +54,8 @@ namespace Tests
             if (type == "cDeltaString") Str((string)value);
             else if (type == "sUInt32") bw.Write(Convert.ToUInt32(value));
             else if (type == "sUInt16") bw.Write(Convert.ToUInt16(value));
-            else bw.Write((bool)value);
+            else if (value is bool) bw.Write((bool)value);
+            else bw.Write((byte[])value);
             return this;
         }
 
@@ -126,6 +127,31 @@ namespace Tests
             for (int i = 0; i < data.Length; i++)
                 data[i] = bgra[i % 4];
             return data;
+        }
+
+        /// <summary>
+        /// Answers the next modal dialogs in turn, as a user would; an answer may fill in its
+        /// dialog before it gives the result.
+        /// </summary>
+        public static void Answer(params Func<Form, DialogResult>[] answers)
+        {
+            Queue<Func<Form, DialogResult>> queue = new Queue<Func<Form, DialogResult>>(answers);
+            Form answered = null;
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += delegate
+            {
+                Form dialog = null;
+                foreach (Form f in Application.OpenForms)
+                    if (f.Modal && f != answered)
+                        dialog = f;
+                if (dialog == null)
+                    return;
+                answered = dialog;
+                if (queue.Count == 1)
+                    timer.Stop();
+                dialog.DialogResult = queue.Dequeue()(dialog);
+            };
+            timer.Start();
         }
 
         /// <summary>

@@ -270,8 +270,9 @@ namespace SerzTools
 
             br.ReadUInt32(); // pitch
             br.BaseStream.Seek(4, SeekOrigin.Current); // depth
-            // Adding one to the stored count includes the top level in the total.
-            uint mipMapCount = br.ReadUInt32() + 1; // have 1 already and dds level does not specify first mip
+            // The stored count includes the top level; a file without mipmaps may store 0 for its
+            // one level.
+            uint mipMapCount = Math.Max(br.ReadUInt32(), 1);
 
             // optimally should be equal, but greater allows the dds to have more mipmaps than we use.
             if (mipMapCount < mipMaps.Length)
@@ -394,9 +395,9 @@ namespace SerzTools
             // Sets the mip count flag only when there is more than one level.
             int MPT = mipMaps.Length > 1 ? 131072 : 0;
 
-            // write flags
+            // write flags: uncompressed textures give a pitch, compressed ones a linear size
             bw.Write(mipMaps[0].Compression == SquishNET.DDSCompressFormat.RGBA8 
-                ? 528399 | MPT : 528391 | MPT);
+                ? 4111 | MPT : 528391 | MPT);
 
             bw.Write((uint)mipMaps[0].Height);
             bw.Write((uint)mipMaps[0].Width);
@@ -419,8 +420,8 @@ namespace SerzTools
             }
 
             bw.Write((uint)0); //depth
-            // The count written excludes the top level, matching how ImportDDS adds one back.
-            bw.Write((uint)mipMaps.Length - 1); // Num Mip maps, not counting the first
+            // The count written includes the top level, as ImportDDS reads it.
+            bw.Write((uint)mipMaps.Length); // Num Mip maps, counting the first
             bw.Write(new byte[44]);
 
             bw.Write((uint)32); // DDPIXELFORMAT Header size
@@ -532,20 +533,26 @@ namespace SerzTools
         public void ExportImage(string path, int index)
         {
             // The file is created or truncated before the extension is checked, so other
-            // extensions leave an empty file.
+            // extensions leave an empty file. The writer is closed even when writing throws.
             BinaryWriter bw = new BinaryWriter(new FileStream(path, FileMode.Create, FileAccess.Write));
-            string ext = Path.GetExtension(path).ToLower();
-
-            switch (ext)
+            try
             {
-                case ".dds":
-                    WriteDDS(bw, index);
-                    break;
-                case ".tga":
-                    WriteTGA(bw, index);
-                    break;
+                string ext = Path.GetExtension(path).ToLower();
+
+                switch (ext)
+                {
+                    case ".dds":
+                        WriteDDS(bw, index);
+                        break;
+                    case ".tga":
+                        WriteTGA(bw, index);
+                        break;
+                }
             }
-            bw.Close();
+            finally
+            {
+                bw.Close();
+            }
         }
         #endregion
     }

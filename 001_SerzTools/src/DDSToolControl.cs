@@ -42,10 +42,10 @@ namespace SerzTools
                 // After a successful load the first child of the "Maps" root is a texture node.
                 // Selecting it makes commandTreeNodeSelected show that texture's first mipmap.
                 treeView1.SelectedNode = treeView1.Nodes[0].Nodes[0];
-            }
 
-            this.Text = "DDSTool - " + Path.GetFileName(fileName);
-            currentOpenFileName = fileName;
+                this.Text = "DDSTool - " + Path.GetFileName(fileName);
+                currentOpenFileName = fileName;
+            }
 
             enableControls();
         }
@@ -280,12 +280,16 @@ namespace SerzTools
                     DialogResult res = MessageBox.Show(this, String.Format(PluginMain.RetreiveLangageItem(20, "Would you like to save changes to {0} before closing?")
                    , Environment.NewLine + "\"" + currentOpenFileName + "\"" + Environment.NewLine), this.Text, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
 
-                    // Yes saves before closing, and Cancel sets ce.Cancel so the host keeps the
-                    // panel open. No drops the changes by clearing the modified flag and the
-                    // trailing "*".
+                    // Yes saves before closing, and Cancel, or a save that failed and was not
+                    // retried, sets ce.Cancel so the host keeps the panel open. No drops the
+                    // changes by clearing the modified flag and the trailing "*".
                     if(res == DialogResult.Yes)
                     {
-                        CommandSave();
+                        if (!CommandSave())
+                        {
+                            ce.Cancel = true;
+                            return;
+                        }
                     }
                     else if(res == DialogResult.Cancel)
                     {
@@ -301,8 +305,11 @@ namespace SerzTools
                     }
                 }
 
-                this.Text = "RSBinTool";
+                this.Text = "DDSTool";
                 label1.Text = "";
+                // The closed file's mipmap can no longer be renamed.
+                button1.Enabled = false;
+                currentMap = null;
 
                 // The host stream is closed by the index it returned on open, so
                 // currentOpenFileIndex must still refer to this file here.
@@ -328,8 +335,8 @@ namespace SerzTools
         public bool CommandSave()
         {
             bool retry = true;
-            // An empty file name returns false before any save is attempted.
-            if (currentOpenFileName.Length == 0)
+            // A missing or empty file name returns false before any save is attempted.
+            if (String.IsNullOrEmpty(currentOpenFileName))
                 return false;
 
             if (currentOpenFile != null)
@@ -376,12 +383,12 @@ namespace SerzTools
                 {
                     try
                     {
-                        // The new name and title are set before SaveFile runs. The title is
-                        // rebuilt without "*" at this point.
-                        currentOpenFileName = fileName;
-                        this.Text = "RSBinTool - " + Path.GetFileName(fileName);
+                        currentOpenFile.SaveFile(fileName);
 
-                        currentOpenFile.SaveFile(currentOpenFileName);
+                        // The new name and title, rebuilt without "*", are set only after
+                        // SaveFile succeeded.
+                        currentOpenFileName = fileName;
+                        this.Text = "DDSTool - " + Path.GetFileName(fileName);
 
                         modified = false;
 
@@ -564,6 +571,11 @@ namespace SerzTools
                 // This assumes the cHcTexture child containers are in the same order as the
                 // loader's textures.
                 container[Array.IndexOf(ddsl.Textures, (Texture)node.Tag)].SetDataElement("Name", text);
+
+                // As after an import, the file now has changes to save.
+                modified = true;
+                if (!this.Text.EndsWith("*"))
+                    this.Text += "*";
             }
         }
 

@@ -86,17 +86,20 @@ namespace RSBinTool
             while (!success)
             {
                 success = true;
+                FileStream fs = null;
                 try
                 {
-                    FileStream fs = new FileStream(fileName, fileMode, fileAccess);
-                    // If the SerzData constructor throws, the error goes through the same Retry
-                    // box as a failed open.
+                    fs = new FileStream(fileName, fileMode, fileAccess);
+                    // If the SerzData constructor throws, the stream is closed and the error goes
+                    // through the same Retry box as a failed open.
                     SerzData sd = new SerzData(fs);
                     serzFiles.Add(sd);
                     return serzFiles.IndexOf(sd);
                 }
                 catch (Exception ex)
                 {
+                    if (fs != null)
+                        fs.Close();
                     string errorDescription = ex.Message;
                     if (ex is UnauthorizedAccessException)
                         errorDescription += Environment.NewLine + Global.RetreiveLangageItem(63, "Check the file is not set to 'Read Only'");

@@ -61,7 +61,9 @@ namespace RSBinTool
                                 int key = Convert.ToInt32(xtr.GetAttribute(0));
                                 xtr.MoveToContent();
 
-                                langStrings.Add(key, xtr.ReadElementContentAsString());
+                                // ReadString stops on the end tag, so the next Read cannot skip a
+                                // string element that follows straight after.
+                                langStrings.Add(key, xtr.ReadString());
 
                                 break;
                         }

@@ -36,8 +36,9 @@ namespace SerzTools.SerzStream
 
         public void OpenFile(string FileName)
         {
-            FileStream s = new FileStream(FileName, FileMode.Open, FileAccess.Read);
-            OpenFile(s);
+            // The stream is also closed when reading throws.
+            using (FileStream s = new FileStream(FileName, FileMode.Open, FileAccess.Read))
+                OpenFile(s);
         }
 
         /// <summary>
@@ -142,7 +143,7 @@ namespace SerzTools.SerzStream
                             //read our string index
                             int typestrIndex = this.addStringToList(ref br);
                             //work out what we need to read
-                            uint elementData = getElementData(ref br, typestrIndex);
+                            UInt64 elementData = getElementData(ref br, typestrIndex);
 
                             SerzStreamDataElement e = new SerzStreamDataElement(currentElement, namestrIndex, typestrIndex, elementData);
 
@@ -227,7 +228,7 @@ namespace SerzTools.SerzStream
                             int namestrIndex = Convert.ToInt16(els[1]);
                             int typestrIndex = Convert.ToInt16(els[2]);
                             //work out what we need to read
-                            uint elementData = getElementData(ref br, typestrIndex);
+                            UInt64 elementData = getElementData(ref br, typestrIndex);
 
                             SerzStreamDataElement e = new SerzStreamDataElement(currentElement, namestrIndex, typestrIndex, elementData);
 
@@ -264,13 +265,13 @@ namespace SerzTools.SerzStream
         }
 
         /// <summary>
-        /// Reads the value whose size depends on the type name: a string reference, 4 bytes, 2
-        /// bytes or 1 byte. Any other type name reads nothing and returns 0, which leaves the
-        /// stream out of step.
+        /// Reads the value whose size depends on the type name: a string reference, or 8, 4, 2 or
+        /// 1 bytes for the number types. Any other type name reads nothing and returns 0, which
+        /// leaves the stream out of step.
         /// </summary>
-        private uint getElementData(ref BinaryReader br, int de_typeIndex)
+        private UInt64 getElementData(ref BinaryReader br, int de_typeIndex)
         {
-            uint elementData = 0;
+            UInt64 elementData = 0;
 
             if (cDeltaStrings[de_typeIndex] == "cDeltaString")
             {
@@ -289,6 +290,23 @@ namespace SerzTools.SerzStream
                 else if (cDeltaStrings[de_typeIndex] == "bool")
                 {
                     elementData = br.ReadByte();
+                }
+                // The other number types keep their bytes as they are, so a save writes them back.
+                else if (cDeltaStrings[de_typeIndex] == "sInt32" || cDeltaStrings[de_typeIndex] == "sFloat32")
+                {
+                    elementData = br.ReadUInt32();
+                }
+                else if (cDeltaStrings[de_typeIndex] == "sInt16")
+                {
+                    elementData = br.ReadUInt16();
+                }
+                else if (cDeltaStrings[de_typeIndex] == "sInt8" || cDeltaStrings[de_typeIndex] == "sUInt8")
+                {
+                    elementData = br.ReadByte();
+                }
+                else if (cDeltaStrings[de_typeIndex] == "sInt64" || cDeltaStrings[de_typeIndex] == "sUInt64")
+                {
+                    elementData = br.ReadUInt64();
                 }
             }
 

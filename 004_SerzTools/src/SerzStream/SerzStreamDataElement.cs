@@ -88,7 +88,7 @@ namespace SerzTools.SerzStream
         }
 
         public SerzStreamDataElement(SerzStreamContainerElement parent, 
-            int nameStringIndex, int typeStringIndex, UInt32 data)
+            int nameStringIndex, int typeStringIndex, UInt64 data)
         {
             this.ParentStream = parent.ParentStream;
             this.Parent = parent;
@@ -106,13 +106,13 @@ namespace SerzTools.SerzStream
             int i;
             for (i = 0; i < this.Level; i++)
                 retVal += "    ";
-            // Name and value text are inserted without XML escaping.
+            // Value text is escaped; names and types are inserted as they are.
             retVal += "<" + this.ParentStream.cDeltaStrings[this.nameStringIndex] + " d:Type=\""
                 + this.ParentStream.cDeltaStrings[this.dataStringIndex] + "\">";
             switch (this.ParentStream.cDeltaStrings[this.dataStringIndex].ToLower())
             {
                 case "cdeltastring":
-                    retVal += this.ParentStream.cDeltaStrings[(int)this.data];
+                    retVal += System.Security.SecurityElement.Escape(this.ParentStream.cDeltaStrings[(int)this.data]);
                     break;
                 case "suint32":
                 case "suint16":
@@ -181,8 +181,14 @@ namespace SerzTools.SerzStream
         internal override void SaveDataNew(ref BinaryWriter bw, List<int> stringIndexes, List<string> elements)
         {
             List<string> dStrings = this.ParentStream.cDeltaStrings;
-            // This key uses the indexes from before the edit, so an element whose type changes is
-            // still matched against its old signature.
+            // An edited type goes into the table first, so the key below holds the type that is
+            // written and is not matched against the old signature.
+            if (this.useNewDataType)
+            {
+                if (dStrings.IndexOf(newDataType) == -1)
+                    dStrings.Add(newDataType);
+                this.dataStringIndex = dStrings.IndexOf(newDataType);
+            }
             int elementIndex = elements.IndexOf(this.GetInternalElementID());
 
             if (elementIndex != -1)
@@ -229,13 +235,22 @@ namespace SerzTools.SerzStream
                     }
                     break;
                 case "suint32":
+                case "sint32":
+                case "sfloat32":
                     bw.Write((UInt32)this.data);
                     break;
                 case "suint16":
+                case "sint16":
                     bw.Write((UInt16)this.data);
                     break;
                 case "bool":
+                case "sint8":
+                case "suint8":
                     bw.Write((byte)(this.data));
+                    break;
+                case "sint64":
+                case "suint64":
+                    bw.Write(this.data);
                     break;
                 default:
                     throw new Exception(String.Format(Global.RetreiveLangageItem(73, "Can't understand the format: {0}"), this.ParentStream.cDeltaStrings[this.dataStringIndex]));
@@ -269,9 +284,11 @@ namespace SerzTools.SerzStream
 
         internal override void RebuildIndexes(List<string> newStrings)
         {
+            // The type is read through the old table before its index is replaced.
+            bool isString = this.Type == "cDeltaString";
             this.nameStringIndex = newStrings.IndexOf(this.Name);
             this.dataStringIndex = newStrings.IndexOf(this.Type);
-            if (this.Type == "cDeltaString")
+            if (isString)
             {
                 // Looks up the value's text in the old table before SaveFile swaps tables; running
                 // it after the swap would resolve against the wrong list.
