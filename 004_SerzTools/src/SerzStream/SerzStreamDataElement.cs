@@ -181,8 +181,8 @@ namespace SerzTools.SerzStream
         internal override void SaveDataNew(ref BinaryWriter bw, List<int> stringIndexes, List<string> elements)
         {
             List<string> dStrings = this.ParentStream.cDeltaStrings;
-            // An edited type goes into the table first, so the key below holds the type that is
-            // written and is not matched against the old signature.
+            // An edited type goes into the table first, so the key below and the value switch
+            // use the type that is written, and it is not matched against the old signature.
             if (this.useNewDataType)
             {
                 if (dStrings.IndexOf(newDataType) == -1)
@@ -208,9 +208,6 @@ namespace SerzTools.SerzStream
                 if (this.useNewDataType)
                 {
                     WriteStringNew(ref bw, stringIndexes, this.newDataType);
-                    // Records the new type index now, because the switch below picks the value
-                    // encoding from it.
-                    this.dataStringIndex = this.ParentStream.cDeltaStrings.IndexOf(newDataType);
                 }
                 else
                 {
