@@ -308,7 +308,7 @@ namespace SerzTools.SerzStream
             else
             {
                 bw.Write((byte)255);
-                bw.Write((byte)80);
+                bw.Write((byte)SerzStreamElementType.OpenElement);
                 this.WriteStringNew(ref bw, stringIndexes, this.Name);
                 elements.Add(this.GetInternalElementID(false));
             }
@@ -329,7 +329,7 @@ namespace SerzTools.SerzStream
             else
             {
                 bw.Write((byte)255);
-                bw.Write((byte)112);
+                bw.Write((byte)SerzStreamElementType.CloseElement);
                 // The close marker stores the output order position of the name string, which was
                 // written with the open marker.
                 bw.Write((UInt16)(stringIndexes.IndexOf(strings.IndexOf(this.Name))));

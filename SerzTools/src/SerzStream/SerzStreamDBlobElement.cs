@@ -117,7 +117,7 @@ namespace SerzTools.SerzStream
             else
             {
                 bw.Write((byte)255);
-                bw.Write((byte)66);
+                bw.Write((byte)SerzStreamElementType.DBlob);
                 elements.Add(GetInternalElementID());
             }
             bw.Write((UInt32)(this.data.Length));

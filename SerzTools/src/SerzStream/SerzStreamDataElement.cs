@@ -201,7 +201,7 @@ namespace SerzTools.SerzStream
 
                 // write flag
                 bw.Write((byte)255);
-                bw.Write((byte)86);
+                bw.Write((byte)SerzStreamElementType.DataElement);
                 // write out the name string(s)
 
                 WriteStringNew(ref bw, stringIndexes, this.Name);

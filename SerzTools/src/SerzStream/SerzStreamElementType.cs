@@ -1,8 +1,7 @@
 namespace SerzTools.SerzStream
 {
     /// <summary>
-    /// Type bytes that follow a 0xFF marker; SaveDataNew methods write these same values as literal
-    /// numbers.
+    /// Type bytes that follow a 0xFF marker; the SaveDataNew methods write these same values.
     /// </summary>
     public enum SerzStreamElementType : byte
     {

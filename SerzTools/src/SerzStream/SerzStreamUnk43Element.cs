@@ -44,7 +44,7 @@ namespace SerzTools.SerzStream
             else
             {
                 bw.Write((byte)255);
-                bw.Write((byte)67);
+                bw.Write((byte)SerzStreamElementType.unk43);
                 elements.Add(GetInternalElementID());
             }
 
