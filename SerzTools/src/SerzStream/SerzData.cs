@@ -65,10 +65,8 @@ namespace SerzTools.SerzStream
             baseElement.ParentStream = this;
             baseElement.Level = level;
 
-            // The name is inverted: while this is true the loop keeps reading, and setting it to
-            // false stops the loop.
-            bool EOFReached = true;
-            while (EOFReached)
+            bool reading = true;
+            while (reading)
             {
                 //grab the first byte to test against
                 byte elementType = br.ReadByte();
@@ -109,7 +107,7 @@ namespace SerzTools.SerzStream
                         // Length refers to the length in bytes (duh).
                         case SerzStreamElementType.DBlob:
                             int length = br.ReadInt32();
-                            byte[] data = br.ReadBytes((int)length);
+                            byte[] data = br.ReadBytes(length);
 
                             //add element to list if it doesn't already exist there.
                             this.addDBlobElementToList();
@@ -180,7 +178,7 @@ namespace SerzTools.SerzStream
                     // check for EOF incase we have some unrecognised flags at the end of file
                     if (br.BaseStream.Position == br.BaseStream.Length)
                     {
-                        EOFReached = false;
+                        reading = false;
                     }
 
                 }
@@ -196,12 +194,11 @@ namespace SerzTools.SerzStream
                     {
                         case SerzStreamElementType.OpenElement:
                             SerzStreamContainerElement c;
-                            int id = 0;
-                            id = br.ReadInt32();
+                            int id = br.ReadInt32();
                             br.ReadInt32();
                         
                             //Create a new Container element (this)
-                            c = new SerzStreamContainerElement(currentElement, (Int16)Convert.ToInt16(els[1]), id);
+                            c = new SerzStreamContainerElement(currentElement, Convert.ToInt16(els[1]), id);
                             currentElement = c;
                             currentElement.Level = level;
                         
@@ -211,7 +208,7 @@ namespace SerzTools.SerzStream
                             break;
                         case SerzStreamElementType.DBlob:
                             int length = br.ReadInt32();
-                            byte[] data = br.ReadBytes((int)length);
+                            byte[] data = br.ReadBytes(length);
 
                             SerzStreamDBlobElement d = new SerzStreamDBlobElement(currentElement, ref data);
                             d.Level = level;
@@ -252,7 +249,7 @@ namespace SerzTools.SerzStream
                     // check for EOF incase we have some unrecognised flags at the end of file
                     if (br.BaseStream.Position == br.BaseStream.Length)
                     {
-                        EOFReached = false;
+                        reading = false;
                     }
 
 
@@ -414,7 +411,7 @@ namespace SerzTools.SerzStream
             }
             else
             {
-                return (int)stringHint;
+                return stringHint;
             }
         }
 
