@@ -20,10 +20,8 @@ namespace SerzTools.SerzStream
         /// by spaces, four groups per line. For example, 40 bytes give 80 characters: four groups
         /// on the first line and one on the second.
         /// </summary>
-        private string getDataAscii()
+        private string getDataHex()
         {
-            ASCIIEncoding ae = new ASCIIEncoding();
-
             StringBuilder retVal = new StringBuilder(this.data.Length * 2);
             String hex;
             int j = 0;
@@ -83,7 +81,7 @@ namespace SerzTools.SerzStream
 
             retVal.Append("<d:blob d:size=\"" + data.Length + "\">");
 
-            retVal.Append(this.getDataAscii());
+            retVal.Append(this.getDataHex());
 
             retVal.Append("</d:blob>" + Environment.NewLine);
 

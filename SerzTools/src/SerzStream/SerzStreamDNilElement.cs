@@ -44,10 +44,10 @@ namespace SerzTools.SerzStream
 			// The element list caches type-code strings already written; a hit writes only that
 			// one-byte list index instead of the full code. The byte cast assumes the list stays
 			// under 255 entries, since 255 is the new-entry marker.
-			int x = elements.IndexOf(GetInternalElementID());
-			if (x != -1)
+			int elementIndex = elements.IndexOf(GetInternalElementID());
+			if (elementIndex != -1)
 			{
-				bw.Write((byte)x);
+				bw.Write((byte)elementIndex);
 			}
 			else
 			{
