@@ -132,29 +132,29 @@ namespace SerzTools
         /// <summary>
         /// Creates the bitmap stream based of what the Format is set to in the DDSMipMap class.
         /// </summary>
-        /// <param name="dDSMipMap">MipMap associted with a specific image.</param>
+        /// <param name="mipMap">MipMap associted with a specific image.</param>
         /// <returns></returns>
-        private byte[] CreateBitmapStream(DDSMipMap dDSMipMap)
+        private byte[] CreateBitmapStream(DDSMipMap mipMap)
         {
             if (isDisposed)
                 throw new ObjectDisposedException(this.ToString());
 
 
           
-            byte[] ddsData = dDSMipMap.DDSData;
+            byte[] ddsData = mipMap.DDSData;
                 // DXT data is decoded to 4 bytes per pixel; uncompressed data is returned as the
                 // same array, so the displayed bitmap pins and shares the mip's stored bytes.
-                switch (dDSMipMap.Format)
+                switch (mipMap.Format)
                 {
                     case DDSFormat.HC_IMAGE_FORMAT_COMPRESSED:
                         return SquishNET.DDSCompression.DecompressDDS(SquishNET.DDSCompressFormat.DXT1_RGBA,
-                            ddsData, dDSMipMap.Width, dDSMipMap.Height);
+                            ddsData, mipMap.Width, mipMap.Height);
                     case DDSFormat.HC_IMAGE_FORMAT_COMPRESSED_EXPL_ALPHA:
                         return SquishNET.DDSCompression.DecompressDDS(SquishNET.DDSCompressFormat.DXT3_RGBA,
-                            ddsData, dDSMipMap.Width, dDSMipMap.Height);
+                            ddsData, mipMap.Width, mipMap.Height);
                     case DDSFormat.HC_IMAGE_FORMAT_COL888:
                     case DDSFormat.HC_IMAGE_FORMAT_COLA8888:
-                        return dDSMipMap.DDSData;
+                        return mipMap.DDSData;
                     default:
                         
                         return null;
@@ -167,28 +167,28 @@ namespace SerzTools
         /// <summary>
         /// Gets a greyscale byte array to represent and image of alpha
         /// </summary>
-        /// <param name="dDSMipMap"></param>
+        /// <param name="mipMap"></param>
         /// <returns></returns>
-        private byte[] CreateAlphaBitmapStream(DDSMipMap dDSMipMap)
+        private byte[] CreateAlphaBitmapStream(DDSMipMap mipMap)
         {
             // Callers must check HasAlpha first, since null is returned for opaque formats.
-            if (!dDSMipMap.HasAlpha)
+            if (!mipMap.HasAlpha)
                 return null;
 
             if (isDisposed)
                 throw new ObjectDisposedException(this.ToString());
 
-            byte[] ddsData = dDSMipMap.DDSData;
+            byte[] ddsData = mipMap.DDSData;
 
-            switch (dDSMipMap.Format)
+            switch (mipMap.Format)
             {
                     // DXT3 has an explicit alpha
                 case DDSFormat.HC_IMAGE_FORMAT_COMPRESSED_EXPL_ALPHA:
                     ddsData = SquishNET.DDSCompression.DecompressDDS(SquishNET.DDSCompressFormat.DXT3_RGBA,
-                            ddsData, dDSMipMap.Width, dDSMipMap.Height);
+                            ddsData, mipMap.Width, mipMap.Height);
                     break;
                 case DDSFormat.HC_IMAGE_FORMAT_COLA8888:
-                    ddsData = dDSMipMap.DDSData;
+                    ddsData = mipMap.DDSData;
                     break;
                     
             }
@@ -393,11 +393,11 @@ namespace SerzTools
             bw.Write((uint)124);    // Size
 
             // Sets the mip count flag only when there is more than one level.
-            int MPT = mipMaps.Length > 1 ? 131072 : 0;
+            int mipMapCountFlag = mipMaps.Length > 1 ? 131072 : 0;
 
             // write flags: uncompressed textures give a pitch, compressed ones a linear size
             bw.Write(mipMaps[0].Compression == SquishNET.DDSCompressFormat.RGBA8 
-                ? 4111 | MPT : 528391 | MPT);
+                ? 4111 | mipMapCountFlag : 528391 | mipMapCountFlag);
 
             bw.Write((uint)mipMaps[0].Height);
             bw.Write((uint)mipMaps[0].Width);
