@@ -64,16 +64,16 @@ namespace SerzTools
 		{
 			// The previous ByteBitmap is disposed before replacing it, which releases its pinned
 			// buffer.
-			if( i != null )
+			if( this.image != null )
 			{
 				ClearImage();
 			}
-			i = image;
+			this.image = image;
 			// When the size is locked the image is stretched into the current control size instead
 			// of resizing the control to the bitmap.
 			if( !lockedSize )
 			{
-				this.Size = i.Bitmap.Size;
+				this.Size = image.Bitmap.Size;
 			}
 			this.Refresh();
 		}
@@ -85,7 +85,7 @@ namespace SerzTools
 		{
 			get 
 			{
-				return i;
+				return image;
 			}
 		}
 		public bool LockedSize 
@@ -105,11 +105,11 @@ namespace SerzTools
 		
 		protected override void OnPaint( PaintEventArgs e )
 		{
-			if( i != null )
+			if( image != null )
 			{
 				// The bitmap is scaled to the control size, so after ZoomImage the same pixels are
 				// drawn larger or smaller.
-				e.Graphics.DrawImage(i.Bitmap, new Rectangle( new Point( 0, 0 ), this.Size ) );
+				e.Graphics.DrawImage(image.Bitmap, new Rectangle( new Point( 0, 0 ), this.Size ) );
 			}
 			else
 			{
@@ -123,27 +123,27 @@ namespace SerzTools
 		/// </summary>
 		internal void ClearImage()
 		{
-			if( i != null )
+			if( image != null )
 			{
-				i.Dispose();
-				i = null;
+				image.Dispose();
+				image = null;
 			}
 			this.Refresh();
 		}
 
 		internal void ZoomImage( float percentage )
 		{
-			if( i != null )
+			if( image != null )
 			{
 				// Example: a 256x128 image at 1.5 becomes 384x192; fractions are truncated by the
 				// int cast.
-				this.Size = new Size( (int)(i.Bitmap.Width * percentage), (int)(i.Bitmap.Height * percentage) );
+				this.Size = new Size( (int)(image.Bitmap.Width * percentage), (int)(image.Bitmap.Height * percentage) );
 			}
 		}
 		#endregion
 
 		#region Private Variables
-		private ByteBitmap i;
+		private ByteBitmap image;
 		private bool lockedSize;
 		#endregion
 	}
