@@ -119,34 +119,34 @@ namespace SerzTools
             // empty.
             if(currentMap != null)
             {
-           		string t1 = "";
-             	string t2 = "";
+           		string compression = "";
+             	string format = "";
 
              	switch (currentMap.Format)
                 {
                     case DDSFormat.HC_IMAGE_FORMAT_COMPRESSED:
-                        t1 = "DXT1";
-                        t2 = "RGB - DXT1";
+                        compression = "DXT1";
+                        format = "RGB - DXT1";
                         break;
                     case DDSFormat.HC_IMAGE_FORMAT_COMPRESSED_EXPL_ALPHA:
-                        t1 = "DXT3";
-                        t2 = "ARGB - DXT3";
+                        compression = "DXT3";
+                        format = "ARGB - DXT3";
                         break;
                     case DDSFormat.HC_IMAGE_FORMAT_COL888:
-                        t1 = "None";
-                        t2 = "32bpp RGB";
+                        compression = "None";
+                        format = "32bpp RGB";
                         break;
                     case DDSFormat.HC_IMAGE_FORMAT_COLA8888:
-                        t1 = "None";
-                        t2 = "32bpp ARGB";
+                        compression = "None";
+                        format = "32bpp ARGB";
                         break;
                     default:
-                        t1 = "Error";
-                        t2 = "Error";
+                        compression = "Error";
+                        format = "Error";
                         break;
                 }
 
-	            label1.Text = String.Format(PluginMain.RetreiveLangageItem(97, label1.Text), t1, t2);
+	            label1.Text = String.Format(PluginMain.RetreiveLangageItem(97, label1.Text), compression, format);
 
 	        }
        	}
@@ -156,37 +156,37 @@ namespace SerzTools
             currentMap = mipmap;
             button1.Enabled = true;
 
-            string t1 = "";
-            string t2 = "";
+            string compression = "";
+            string format = "";
 
             // Any format not listed shows "Error" in both fields rather than throwing.
             switch (mipmap.Format)
             {
                 case DDSFormat.HC_IMAGE_FORMAT_COMPRESSED:
-                    t1 = "DXT1";
-                    t2 = "RGB - DXT1";
+                    compression = "DXT1";
+                    format = "RGB - DXT1";
                     break;
                 case DDSFormat.HC_IMAGE_FORMAT_COMPRESSED_EXPL_ALPHA:
-                    t1 = "DXT3";
-                    t2 = "ARGB - DXT3";
+                    compression = "DXT3";
+                    format = "ARGB - DXT3";
                     break;
                 case DDSFormat.HC_IMAGE_FORMAT_COL888:
-                    t1 = "None";
-                    t2 = "32bpp RGB";
+                    compression = "None";
+                    format = "32bpp RGB";
                     break;
                 case DDSFormat.HC_IMAGE_FORMAT_COLA8888:
-                    t1 = "None";
-                    t2 = "32bpp ARGB";
+                    compression = "None";
+                    format = "32bpp ARGB";
                     break;
                 default:
-                    t1 = "Error";
-                    t2 = "Error";
+                    compression = "Error";
+                    format = "Error";
                     break;
             }
 
             // The localized item 97 must keep the {0} compression and {1} format placeholders.
-            // String.Format fills them with t1 and t2.
-            label1.Text = String.Format(PluginMain.RetreiveLangageItem(97, "Compression: {0}" + Environment.NewLine + "Format: {1}"), t1, t2);
+            // String.Format fills them with compression and format.
+            label1.Text = String.Format(PluginMain.RetreiveLangageItem(97, "Compression: {0}" + Environment.NewLine + "Format: {1}"), compression, format);
 
 
 
@@ -223,11 +223,11 @@ namespace SerzTools
                 nodes[z] = new TreeNode(String.Format(PluginMain.RetreiveLangageItem(98, "Texture {0}: {1}"), (z + 1).ToString(), ddsl.Textures[z].Name));
                 nodes[z].Tag = ddsl.Textures[z];
 
-                TreeNode[] nodes2 = new TreeNode[ddsl.Textures[z].DDSMipMaps.Length];
-                for (int x = 0; x < nodes2.Length; x++)
+                TreeNode[] mipMapNodes = new TreeNode[ddsl.Textures[z].DDSMipMaps.Length];
+                for (int x = 0; x < mipMapNodes.Length; x++)
                 {
-						nodes2[x] = new TreeNode(String.Format(PluginMain.RetreiveLangageItem(99, "MipMap {0}: {1} x {2}, {3} bytes"), (x + 1).ToString(), ddsl.Textures[z].DDSMipMaps[x].Width.ToString(), ddsl.Textures[z].DDSMipMaps[x].Height.ToString(), ddsl.Textures[z].DDSMipMaps[x].DDSData.Length));
-                    nodes2[x].Tag = ddsl.Textures[z].DDSMipMaps[x];
+						mipMapNodes[x] = new TreeNode(String.Format(PluginMain.RetreiveLangageItem(99, "MipMap {0}: {1} x {2}, {3} bytes"), (x + 1).ToString(), ddsl.Textures[z].DDSMipMaps[x].Width.ToString(), ddsl.Textures[z].DDSMipMaps[x].Height.ToString(), ddsl.Textures[z].DDSMipMaps[x].DDSData.Length));
+                    mipMapNodes[x].Tag = ddsl.Textures[z].DDSMipMaps[x];
 
                     // The alpha node has no Tag. Selection treats a child whose parent's Tag is a
                     // DDSMipMap as that mipmap's alpha channel.
@@ -235,11 +235,11 @@ namespace SerzTools
                     if (ddsl.Textures[z].DDSMipMaps[x].HasAlpha)
                     {
                         node = new TreeNode(PluginMain.RetreiveLangageItem(100, "Alpha Channel"));
-                        nodes2[x].Nodes.Add(node);
+                        mipMapNodes[x].Nodes.Add(node);
                     }
                 }
 
-                nodes[z].Nodes.AddRange(nodes2);
+                nodes[z].Nodes.AddRange(mipMapNodes);
             }
 
             treeView1.Nodes[0].Nodes.AddRange(nodes);
