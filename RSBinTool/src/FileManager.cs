@@ -152,11 +152,11 @@ namespace RSBinTool
             {
                 // When the list is empty this is -1, which is never in the closed list, so the
                 // loop ends.
-                int numOfElements = baseFiles.Count - 1;
-                if (closedBaseFiles.IndexOf(numOfElements) > -1)
+                int lastIndex = baseFiles.Count - 1;
+                if (closedBaseFiles.IndexOf(lastIndex) > -1)
                 {
-                    baseFiles.RemoveAt(numOfElements);
-                    closedBaseFiles.Remove(numOfElements);
+                    baseFiles.RemoveAt(lastIndex);
+                    closedBaseFiles.Remove(lastIndex);
                 }
                 else
                 {
@@ -173,11 +173,11 @@ namespace RSBinTool
             bool success = false;
             while (!success)
             {
-                int numOfElements = serzFiles.Count - 1;
-                if (closedSerzFiles.IndexOf(numOfElements) > -1)
+                int lastIndex = serzFiles.Count - 1;
+                if (closedSerzFiles.IndexOf(lastIndex) > -1)
                 {
-                    serzFiles.RemoveAt(numOfElements);
-                    closedSerzFiles.Remove(numOfElements);
+                    serzFiles.RemoveAt(lastIndex);
+                    closedSerzFiles.Remove(lastIndex);
                 }
                 else
                 {

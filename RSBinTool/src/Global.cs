@@ -16,7 +16,7 @@ namespace RSBinTool
         #region Declarations
         private static FileManager fileManager;
         private static PluginManager pluginManager;
-        private static Version v;
+        private static Version version;
         private static List<FileType> fileTypes;
         private static Dictionary<int, string> langStrings;
         private static List<string> availableLanguages;
@@ -138,7 +138,7 @@ namespace RSBinTool
             fileManager = new FileManager();
             pluginManager = new PluginManager();
 
-            v = new Version(Application.ProductVersion);
+            version = new Version(Application.ProductVersion);
 
             fileTypes = new List<FileType>();
             // The built-in XML type is added after loading, before any plugin types are appended.
@@ -147,7 +147,7 @@ namespace RSBinTool
             xmlFileType.CanCreateNew = true;
             fileTypes.Add(xmlFileType);
         }
-        public static Version Version { get { return v; } }
+        public static Version Version { get { return version; } }
         internal static void SetForm(MainFormNew mainForm)
         {
             Global.mainForm = mainForm;
