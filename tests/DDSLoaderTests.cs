@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary> Jobs 10 and 12-15: the texture plugin's loader. </summary>
+    /// <summary> The texture plugin's loader. </summary>
     [Collection("Host")]
     public class DDSLoaderTests
     {

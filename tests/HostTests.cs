@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary> Jobs 1-9: the host program, as Program.Main starts it. </summary>
+    /// <summary> The host program, as Program.Main starts it. </summary>
     [Collection("Host")]
     public class HostTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary> Jobs 16-20: the SerzTools library. </summary>
+    /// <summary> The SerzTools library. </summary>
     [Collection("Host")]
     public class SerzDataTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Writes serz files as JOBS.md describes them: full elements after 0xFF, strings defined
+    /// Writes serz files as SerzData.OpenFile reads them: full elements after 0xFF, strings defined
     /// inline on first use and referred to by table index afterwards.
     /// </summary>
     public class SerzWriter
