@@ -132,7 +132,8 @@ namespace Tests
         private class RefusingControl : XmlEditorControl, ICommonControl
         {
             public bool Refuse = true;
-            void ICommonControl.CommandClose(CancelEventArgs ce) { ce.Cancel = Refuse; }
+            public int Asked;
+            void ICommonControl.CommandClose(CancelEventArgs ce) { Asked++; ce.Cancel = Refuse; }
         }
 
         [Fact]
@@ -146,7 +147,9 @@ namespace Tests
 
             Item(main, "&File>&Close").PerformClick();
             Assert.False(cf.IsDisposed);
+            Assert.Equal(1, control.Asked);
             main.Close();
+            Assert.Equal(2, control.Asked);
             Assert.False(main.IsDisposed);
             Assert.False(cf.IsDisposed);
 

@@ -387,10 +387,13 @@ namespace RSBinTool
         }
 
         /// <summary>
-        /// Every child is asked to close first; one that stays open stops the exit.
+        /// Every child is asked to close once: the framework asks each one first, and a refusal there
+        /// arrives as e.Cancel; else each is closed here. One that stays open stops the exit.
         /// </summary>
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
+            if (e.Cancel)
+                return;
             foreach (Form child in MdiChildren)
             {
                 child.Close();
